@@ -1,0 +1,455 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+
+namespace VelriLin
+{
+    /// <summary>
+    /// Implementation built on FtpWebRequest. Each path is appended directly after FtpServer, so
+    /// paths must start with "/". Most methods return the exception message as a string instead of
+    /// throwing.
+    /// </summary>
+    public class FtpHelperClass : FtpClass
+    {
+        public override event DisplayDownloadDelegate downloadFile;
+        public override event DisplayUploadDelegate uploadFile;
+
+        public override event CollectFilesDelegate displayCollectFiles;
+
+        public override event CollectDirectoryDelegate displayCollectDirectory;
+
+
+
+        public override void FtpHelperMethod()
+        {
+            
+        }
+
+        /// <summary>
+        /// Splits a listing line on runs of spaces. Each run becomes one '#' separator, so
+        /// "01-02-24  10:15AM   2048 a.txt" gives ["01-02-24","10:15AM","2048","a.txt"]. A '#'
+        /// already in the line also splits, and a leading space yields an empty first element.
+        /// </summary>
+        public override string[] resolveFiles(string filesString)
+        {
+            string val = string.Empty;
+            bool spaceAlert = false; 
+
+            foreach (char ch in filesString.ToCharArray())
+            {
+                if (ch == ' ')
+                {
+                    // Only the first space of a run adds a separator.
+                    if (!spaceAlert)
+                        val += "#";
+
+                    spaceAlert = true;
+                }
+                else
+                {
+                    val = val + ch;
+
+                    spaceAlert = false;
+                }
+
+            }
+
+
+            char[] totalChar = {'#'};
+
+
+            string[] returnString = val.Split(totalChar);
+
+            return returnString;
+
+        }
+
+        /// <summary>
+        /// Drops only ' ' characters; tabs and other whitespace are kept.
+        /// </summary>
+        public override string removeWhiteSpaces(string processString)
+        {
+
+            string val = string.Empty;
+
+            foreach (char ch in processString.ToCharArray())
+            {
+                if (ch != ' ')
+                {
+                    val += ch.ToString();
+                }
+            }
+
+            return val;
+        }
+
+
+        /// <summary>
+        /// Parses only DOS-style lines containing "&lt;DIR&gt;". After all spaces are removed, the
+        /// text before the marker is the date and time and the text after it is the name. "01-02-24
+        /// 10:15AM  &lt;DIR&gt;  docs" gives date "01-02-2410:15AM" and name "docs". Spaces inside
+        /// the name vanish as well.
+        /// </summary>
+        public string ListDirectories(string url)
+        {
+            listDirectoryCollection = new Dictionary<string, string>(100000);
+
+            try
+            {
+                string processurl = FtpServer + url;
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + url));
+                request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
+                request.UsePassive = FtpModeUsePassive;
+                request.KeepAlive = true;
+                request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
+                request.UseBinary = true;
+
+                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                Stream responseStream = response.GetResponseStream();
+                StreamReader reader = new StreamReader(responseStream);
+
+
+
+                string line = reader.ReadLine();
+                while (line != null)
+                {
+                    
+
+                    if (line.IndexOf("<DIR>", 0) != -1)
+                    {
+                        string processString,processDate,processFiles;
+
+                        processString = removeWhiteSpaces(line);
+
+                        processDate = processString.Substring(0, processString.IndexOf("<DIR>",0));
+                        // 5 is the length of "<DIR>".
+                        processFiles = processString.Substring(processString.IndexOf("<DIR>",0) + 5, processString.Length - (processString.IndexOf("<DIR>", 0) + 5));
+
+                       
+
+
+                        // Add throws if the same name is seen twice. The catch then ends the
+                        // listing with that message.
+                        listDirectoryCollection.Add(processFiles, processDate);
+                        this.displayCollectDirectory.Invoke(processFiles, processDate);
+                    }
+                    else
+                    {
+                       
+                    }
+
+
+                    line = reader.ReadLine();
+                }
+
+
+                reader.Close();
+                response.Close();
+
+                return "ok";
+            }
+            catch (Exception error)
+            {
+                // On failure the caller gets the exception message instead of "ok".
+                return error.Message.ToString();
+            }
+        }
+
+        /// <summary>
+        /// Directory lines are parsed but neither stored nor reported. Every other line must split
+        /// into date, time, size and name, in that order.
+        /// </summary>
+        public override string listFiles(string url)
+        {
+            listFileCollection = new Dictionary<string, string>(100000);
+
+
+            try
+            {
+                string processurl = "ftp://" + FtpServer + url;
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + url));
+                request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
+                request.KeepAlive = true;
+                request.UsePassive = FtpModeUsePassive;
+                request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
+                request.UseBinary = true;
+
+                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                Stream responseStream = response.GetResponseStream();
+                StreamReader reader = new StreamReader(responseStream);
+
+
+
+                string line = reader.ReadLine();
+                while (line != null)
+                {
+
+
+                    if (line.IndexOf("<DIR>", 0) != -1)
+                    {
+                        string processString, processDate, processFiles;
+
+                        processString = removeWhiteSpaces(line);
+
+                        processDate = processString.Substring(0, processString.IndexOf("<DIR>", 0));
+                        processFiles = processString.Substring(processString.IndexOf("<DIR>", 0) + 5, processString.Length - (processString.IndexOf("<DIR>", 0) + 5));
+                    }
+                    else
+                    {
+                        string[] processFileArray = resolveFiles(line);
+                        // The size is whole kilobytes by integer division: 2047 bytes gives "1"
+                        // and 500 gives "0". A non-numeric or out-of-int-range size throws and
+                        // ends the listing with the message.
+                        listFileCollection.Add(processFileArray[3].ToString(), (int.Parse(processFileArray[2].ToString()) / 1024).ToString());
+
+                        // The event's date argument is date and time joined with "-".
+                        this.displayCollectFiles.Invoke(processFileArray[3].ToString(), (int.Parse(processFileArray[2].ToString()) / 1024).ToString(), processFileArray[0] + "-" + processFileArray[1]);
+                    }
+
+
+                    line = reader.ReadLine();
+                }
+
+
+                reader.Close();
+                response.Close();
+
+                return response.StatusDescription.ToString();
+            }
+            catch (Exception error)
+            {
+                return error.Message.ToString();
+            }
+        }
+
+
+        /// <summary>
+        /// KeepAlive is false so the control connection closes after this single command. Failures
+        /// are prefixed "error-" so callers can tell them from status text.
+        /// </summary>
+        public override string FtpMakeDirectory(string serverUri)
+        {
+            try
+            {
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + serverUri));
+                request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
+                request.UsePassive = FtpModeUsePassive;
+                request.KeepAlive = false;
+                request.UseBinary = true;
+                request.Method = WebRequestMethods.Ftp.MakeDirectory;
+                
+                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+
+
+                response.Close();
+
+                return response.StatusDescription.ToString();
+            }
+            catch (Exception error)
+            {
+                return "error-" + error.Message.ToString();
+            }
+        }
+
+        public override string FtpRemoveDirectory(string serverUri)
+        {
+
+            try
+            {
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + serverUri));
+                request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
+                request.UsePassive = FtpModeUsePassive;
+                request.KeepAlive = false;
+                request.UseBinary = true;
+                request.Method = WebRequestMethods.Ftp.RemoveDirectory;
+
+                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+
+
+                response.Close();
+
+                return response.StatusDescription.ToString();
+            }
+            catch (Exception error)
+            {
+                return "error-" + error.Message.ToString();
+            }
+        }
+
+        public override string FtpDeleteFile(string serverUri)
+        {
+            try
+            {
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + serverUri));
+                request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
+                request.UsePassive = FtpModeUsePassive;
+                request.KeepAlive = false;
+                request.UseBinary = true;
+                request.Method = WebRequestMethods.Ftp.DeleteFile;
+
+                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+
+
+                response.Close();
+
+                return response.StatusDescription.ToString();
+            }
+            catch (Exception error)
+            {
+                return "error-" + error.Message.ToString();
+            }
+           
+        }
+
+         public override string FtpFileUpload(string fileName, string url)
+        {
+            try
+            {
+                FileInfo file = new FileInfo(fileName);
+
+                string fullFile = "ftp://" + this.FtpServer + "/" + url + file.Name;
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + this.FtpServer + url + file.Name));
+             
+                request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
+                request.UsePassive = FtpModeUsePassive;
+
+                request.KeepAlive = false;
+
+
+
+                request.Method = WebRequestMethods.Ftp.UploadFile;
+
+                request.UseBinary = true;
+                request.ContentLength = file.Length;
+
+                // The chunk is 1% of the file, never below 1024 bytes. A 512000-byte file uses
+                // 5120-byte chunks.
+                long fileLength = Math.Max(file.Length / 100, 1024);
+
+                byte[] buff = new byte[fileLength];
+
+                FileStream fileBytes = file.OpenRead();
+
+                Stream streamSending = request.GetRequestStream();
+
+                int contentLength = fileBytes.Read(buff, 0, (int)fileLength);
+
+                long fileBalanceLength = fileBytes.Length;
+
+                while (contentLength != 0)
+                {
+                    streamSending.Write(buff, 0, contentLength);
+
+                    contentLength = fileBytes.Read(buff, 0, (int)fileLength);
+                    fileBalanceLength = fileBalanceLength - contentLength;
+
+                    // Reports only while the countdown is positive and a handler is attached, so
+                    // no event comes for the last chunk.
+                    if((fileBalanceLength > 0) && (this.uploadFile != null))
+                    this.uploadFile.Invoke(fileBytes.Length, fileBalanceLength);
+                }
+
+
+                streamSending.Close();
+                fileBytes.Close();
+
+                // The server's final reply is read only after the data stream is closed.
+                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+
+                return response.StatusDescription.ToString();
+            }
+            catch (Exception error)
+            {
+                return error.Message.ToString();
+            }
+        }
+
+        public override long FtpFileSize(string url)
+        {
+            FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri(url));
+            request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
+
+            request.Method = WebRequestMethods.Ftp.GetFileSize;
+            request.UseBinary = true;
+            request.UsePassive = FtpModeUsePassive;
+
+            FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+
+            response = (FtpWebResponse)request.GetResponse();
+
+            long vai = response.ContentLength;
+
+            response.Close();
+
+            return vai;
+
+
+        }
+
+        /// <summary>
+        /// The remote path is FtpServer + fileUrl as given. The local file is downloadPath + file
+        /// name, so downloadPath must end with a directory separator. A separate size request
+        /// supplies the progress total.
+        /// </summary>
+        public override string FtpFileDownload(string fileUrl, string downloadPath)
+        {
+            try
+            {
+                FileInfo file = new FileInfo(fileUrl);
+
+                string fullFile = "ftp://" + FtpServer + "/httpdocs/" + file.Name;
+
+                FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + file.ToString()));
+                request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
+                request.UsePassive = FtpModeUsePassive;
+                request.UseBinary = true;
+                request.KeepAlive = false;
+
+                request.Method = WebRequestMethods.Ftp.DownloadFile;
+
+                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+
+                Stream responseStream = response.GetResponseStream();
+
+                // FileMode.Create overwrites an existing local file.
+                FileStream fileStream = new FileStream(downloadPath + file.Name, FileMode.Create, FileAccess.Write);
+
+                long totDownloadSize = FtpFileSize("ftp://" + FtpServer + file.ToString());
+
+                // The buffer is 1% of the size, clamped between 1 KB and 1 MB. 50,000,000 bytes
+                // gives 500,000, 10,240 gives 1024, and 500,000,000 gives 1,048,576.
+                byte[] readStream = new byte[Math.Min(Math.Max(totDownloadSize / 100, 1024), 1024 * 1024)];
+                int contentLength = responseStream.Read(readStream, 0, readStream.Length);
+
+                long totalDownloadSize = totDownloadSize;
+
+                while (contentLength != 0)
+                {
+                    fileStream.Write(readStream, 0, contentLength);
+
+                    contentLength = responseStream.Read(readStream, 0, readStream.Length);
+                    totDownloadSize = totDownloadSize - contentLength;
+
+                    // Same rule as upload: the second argument counts down and stops before
+                    // reaching zero.
+                    if ((totDownloadSize > 0) && (this.downloadFile != null))
+                    this.downloadFile.Invoke(totalDownloadSize, totDownloadSize);
+                }
+
+
+
+                fileStream.Close();
+                responseStream.Close();
+
+
+                return response.StatusDescription.ToString();
+            }
+            catch (Exception error)
+            {
+                return error.Message.ToString();
+            }
+           
+        }
+    }
+}
