@@ -341,8 +341,8 @@ namespace VelriLin
                 {
                     streamSending.Write(buff, 0, contentLength);
 
-                    contentLength = fileBytes.Read(buff, 0, (int)fileLength);
                     fileBalanceLength = fileBalanceLength - contentLength;
+                    contentLength = fileBytes.Read(buff, 0, (int)fileLength);
 
                     // Reports only while the countdown is positive and a handler is attached, so
                     // no event comes for the last chunk.
@@ -428,8 +428,8 @@ namespace VelriLin
                 {
                     fileStream.Write(readStream, 0, contentLength);
 
-                    contentLength = responseStream.Read(readStream, 0, readStream.Length);
                     totDownloadSize = totDownloadSize - contentLength;
+                    contentLength = responseStream.Read(readStream, 0, readStream.Length);
 
                     // Same rule as upload: the second argument counts down and stops before
                     // reaching zero.
