@@ -87,9 +87,9 @@ namespace VelriLin
 
         /// <summary>
         /// Parses only DOS-style lines containing "&lt;DIR&gt;". After all spaces are removed, the
-        /// text before the marker is the date and time and the text after it is the name. "01-02-24
-        /// 10:15AM  &lt;DIR&gt;  docs" gives date "01-02-2410:15AM" and name "docs". Spaces inside
-        /// the name vanish as well.
+        /// text before the marker is the date and time; the name is the rest of the line after the
+        /// marker, with its own spaces. "01-02-24 10:15AM  &lt;DIR&gt;  docs" gives date
+        /// "01-02-2410:15AM" and name "docs".
         /// </summary>
         public string ListDirectories(string url)
         {
@@ -124,7 +124,7 @@ namespace VelriLin
 
                         processDate = processString.Substring(0, processString.IndexOf("<DIR>",0));
                         // 5 is the length of "<DIR>".
-                        processFiles = processString.Substring(processString.IndexOf("<DIR>",0) + 5, processString.Length - (processString.IndexOf("<DIR>", 0) + 5));
+                        processFiles = line.Substring(line.IndexOf("<DIR>", 0) + 5).TrimStart(' ');
 
                        
 
@@ -158,7 +158,7 @@ namespace VelriLin
 
         /// <summary>
         /// Directory lines are parsed but neither stored nor reported. Every other line must split
-        /// into date, time, size and name, in that order.
+        /// into date, time, size and name, in that order; the name is the rest of the line.
         /// </summary>
         public override string listFiles(string url)
         {
@@ -198,13 +198,14 @@ namespace VelriLin
                     else
                     {
                         string[] processFileArray = resolveFiles(line);
+                        string fileName = line.Split(new char[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries)[3];
                         // The size is whole kilobytes by integer division: 2047 bytes gives "1"
-                        // and 500 gives "0". A non-numeric or out-of-int-range size throws and
-                        // ends the listing with the message.
-                        listFileCollection.Add(processFileArray[3].ToString(), (int.Parse(processFileArray[2].ToString()) / 1024).ToString());
+                        // and 500 gives "0". A non-numeric size throws and ends the listing with
+                        // the message.
+                        listFileCollection.Add(fileName, (long.Parse(processFileArray[2].ToString()) / 1024).ToString());
 
                         // The event's date argument is date and time joined with "-".
-                        this.displayCollectFiles.Invoke(processFileArray[3].ToString(), (int.Parse(processFileArray[2].ToString()) / 1024).ToString(), processFileArray[0] + "-" + processFileArray[1]);
+                        this.displayCollectFiles.Invoke(fileName, (long.Parse(processFileArray[2].ToString()) / 1024).ToString(), processFileArray[0] + "-" + processFileArray[1]);
                     }
 
 

@@ -124,14 +124,16 @@ namespace VelriLin.Tests
             Directory.CreateDirectory(OnServer("files/inner"));
             File.WriteAllBytes(OnServer("files/big.txt"), SomeBytes(2047));
             File.WriteAllBytes(OnServer("files/small.txt"), SomeBytes(500));
+            using (FileStream huge = File.Create(OnServer("files/huge file.iso")))
+                huge.SetLength(2048L * 1024 * 1024);
             List<string[]> events = new List<string[]>();
             FtpHelperClass client = ftp.Client();
             client.displayCollectFiles += (name, kb, date) => events.Add(new[] { name, kb, date });
 
             Assert.StartsWith("226", client.listFiles("/files/"));
 
-            Assert.Equal(new Dictionary<string, string> { ["big.txt"] = "1", ["small.txt"] = "0" }, client.listFileCollection);
-            Assert.Equal(new[] { "big.txt:1", "small.txt:0" }, events.Select(e => e[0] + ":" + e[1]).OrderBy(s => s));
+            Assert.Equal(new Dictionary<string, string> { ["big.txt"] = "1", ["huge file.iso"] = "2097152", ["small.txt"] = "0" }, client.listFileCollection);
+            Assert.Equal(new[] { "big.txt:1", "huge file.iso:2097152", "small.txt:0" }, events.Select(e => e[0] + ":" + e[1]).OrderBy(s => s));
             Assert.All(events, e => Assert.Matches(@"^\d\d-\d\d-\d\d-\d\d:\d\d[AP]M$", e[2]));
 
             string missing = client.listFiles("/nofiles/");
@@ -144,6 +146,7 @@ namespace VelriLin.Tests
         {
             Directory.CreateDirectory(OnServer("dirs/one"));
             Directory.CreateDirectory(OnServer("dirs/two"));
+            Directory.CreateDirectory(OnServer("dirs/two words"));
             File.WriteAllText(OnServer("dirs/note.txt"), "not a folder");
             List<string[]> events = new List<string[]>();
             FtpHelperClass client = ftp.Client();
@@ -151,9 +154,9 @@ namespace VelriLin.Tests
 
             Assert.Equal("ok", client.ListDirectories("/dirs/"));
 
-            Assert.Equal(new[] { "one", "two" }, client.listDirectoryCollection.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { "one", "two", "two words" }, client.listDirectoryCollection.Keys.OrderBy(k => k));
             Assert.All(client.listDirectoryCollection.Values, date => Assert.Matches(@"^\d\d-\d\d-\d\d\d\d:\d\d[AP]M$", date));
-            Assert.Equal(client.listDirectoryCollection.OrderBy(p => p.Key).Select(p => p.Key + p.Value), events.Select(e => e[0] + e[1]).OrderBy(s => s));
+            Assert.Equal(client.listDirectoryCollection.Select(p => p.Key + p.Value).OrderBy(s => s), events.Select(e => e[0] + e[1]).OrderBy(s => s));
 
             string missing = client.ListDirectories("/nodirs/");
             Assert.NotEqual("ok", missing);
