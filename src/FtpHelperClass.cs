@@ -132,7 +132,7 @@ namespace VelriLin
                         // Add throws if the same name is seen twice. The catch then ends the
                         // listing with that message.
                         listDirectoryCollection.Add(processFiles, processDate);
-                        this.displayCollectDirectory.Invoke(processFiles, processDate);
+                        this.displayCollectDirectory?.Invoke(processFiles, processDate);
                     }
                     else
                     {
@@ -205,7 +205,7 @@ namespace VelriLin
                         listFileCollection.Add(fileName, (long.Parse(processFileArray[2].ToString()) / 1024).ToString());
 
                         // The event's date argument is date and time joined with "-".
-                        this.displayCollectFiles.Invoke(fileName, (long.Parse(processFileArray[2].ToString()) / 1024).ToString(), processFileArray[0] + "-" + processFileArray[1]);
+                        this.displayCollectFiles?.Invoke(fileName, (long.Parse(processFileArray[2].ToString()) / 1024).ToString(), processFileArray[0] + "-" + processFileArray[1]);
                     }
 
 
