@@ -105,9 +105,9 @@ namespace VelriLin
                 request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
                 request.UseBinary = true;
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                using FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                 Stream responseStream = response.GetResponseStream();
-                StreamReader reader = new StreamReader(responseStream);
+                using StreamReader reader = new StreamReader(responseStream);
 
 
 
@@ -175,9 +175,9 @@ namespace VelriLin
                 request.Method = WebRequestMethods.Ftp.ListDirectoryDetails;
                 request.UseBinary = true;
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                using FtpWebResponse response = (FtpWebResponse)request.GetResponse();
                 Stream responseStream = response.GetResponseStream();
-                StreamReader reader = new StreamReader(responseStream);
+                using StreamReader reader = new StreamReader(responseStream);
 
 
 
@@ -330,9 +330,9 @@ namespace VelriLin
 
                 byte[] buff = new byte[fileLength];
 
-                FileStream fileBytes = file.OpenRead();
+                using FileStream fileBytes = file.OpenRead();
 
-                Stream streamSending = request.GetRequestStream();
+                using Stream streamSending = request.GetRequestStream();
 
                 int contentLength = fileBytes.Read(buff, 0, (int)fileLength);
 
@@ -356,7 +356,7 @@ namespace VelriLin
                 fileBytes.Close();
 
                 // The server's final reply is read only after the data stream is closed.
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                using FtpWebResponse response = (FtpWebResponse)request.GetResponse();
 
                 return response.StatusDescription.ToString();
             }
@@ -409,12 +409,12 @@ namespace VelriLin
 
                 request.Method = WebRequestMethods.Ftp.DownloadFile;
 
-                FtpWebResponse response = (FtpWebResponse)request.GetResponse();
+                using FtpWebResponse response = (FtpWebResponse)request.GetResponse();
 
                 Stream responseStream = response.GetResponseStream();
 
                 // FileMode.Create overwrites an existing local file.
-                FileStream fileStream = new FileStream(downloadPath + file.Name, FileMode.Create, FileAccess.Write);
+                using FileStream fileStream = new FileStream(downloadPath + file.Name, FileMode.Create, FileAccess.Write);
 
                 long totDownloadSize = FtpFileSize("ftp://" + FtpServer + file.ToString());
 
