@@ -97,7 +97,6 @@ namespace VelriLin
 
             try
             {
-                string processurl = FtpServer + url;
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + url));
                 request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
                 request.UsePassive = FtpModeUsePassive;
@@ -134,10 +133,6 @@ namespace VelriLin
                         listDirectoryCollection.Add(processFiles, processDate);
                         this.displayCollectDirectory?.Invoke(processFiles, processDate);
                     }
-                    else
-                    {
-                       
-                    }
 
 
                     line = reader.ReadLine();
@@ -157,8 +152,8 @@ namespace VelriLin
         }
 
         /// <summary>
-        /// Directory lines are parsed but neither stored nor reported. Every other line must split
-        /// into date, time, size and name, in that order; the name is the rest of the line.
+        /// Directory lines are skipped. Every other line must split into date, time, size and name,
+        /// in that order; the name is the rest of the line.
         /// </summary>
         public override string listFiles(string url)
         {
@@ -167,7 +162,6 @@ namespace VelriLin
 
             try
             {
-                string processurl = "ftp://" + FtpServer + url;
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + url));
                 request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
                 request.KeepAlive = true;
@@ -188,12 +182,7 @@ namespace VelriLin
 
                     if (line.IndexOf("<DIR>", 0) != -1)
                     {
-                        string processString, processDate, processFiles;
-
-                        processString = removeWhiteSpaces(line);
-
-                        processDate = processString.Substring(0, processString.IndexOf("<DIR>", 0));
-                        processFiles = processString.Substring(processString.IndexOf("<DIR>", 0) + 5, processString.Length - (processString.IndexOf("<DIR>", 0) + 5));
+                        // Folder lines are left to ListDirectories.
                     }
                     else
                     {
@@ -309,7 +298,6 @@ namespace VelriLin
             {
                 FileInfo file = new FileInfo(fileName);
 
-                string fullFile = "ftp://" + this.FtpServer + "/" + url + file.Name;
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + this.FtpServer + url + file.Name));
              
                 request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
@@ -377,8 +365,6 @@ namespace VelriLin
 
             FtpWebResponse response = (FtpWebResponse)request.GetResponse();
 
-            response = (FtpWebResponse)request.GetResponse();
-
             long vai = response.ContentLength;
 
             response.Close();
@@ -398,8 +384,6 @@ namespace VelriLin
             try
             {
                 FileInfo file = new FileInfo(fileUrl);
-
-                string fullFile = "ftp://" + FtpServer + "/httpdocs/" + file.Name;
 
                 FtpWebRequest request = (FtpWebRequest)WebRequest.Create(new Uri("ftp://" + FtpServer + file.ToString()));
                 request.Credentials = new NetworkCredential(this.FtpUserName, FtpPassword);
