@@ -36,7 +36,7 @@ namespace VelriLin
             string val = string.Empty;
             bool spaceAlert = false; 
 
-            foreach (char ch in filesString.ToCharArray())
+            foreach (char ch in filesString)
             {
                 if (ch == ' ')
                 {
@@ -56,12 +56,7 @@ namespace VelriLin
             }
 
 
-            char[] totalChar = {'#'};
-
-
-            string[] returnString = val.Split(totalChar);
-
-            return returnString;
+            return val.Split('#');
 
         }
 
@@ -73,11 +68,11 @@ namespace VelriLin
 
             string val = string.Empty;
 
-            foreach (char ch in processString.ToCharArray())
+            foreach (char ch in processString)
             {
                 if (ch != ' ')
                 {
-                    val += ch.ToString();
+                    val += ch;
                 }
             }
 
@@ -191,10 +186,10 @@ namespace VelriLin
                         // The size is whole kilobytes by integer division: 2047 bytes gives "1"
                         // and 500 gives "0". A non-numeric size throws and ends the listing with
                         // the message.
-                        listFileCollection.Add(fileName, (long.Parse(processFileArray[2].ToString()) / 1024).ToString());
+                        listFileCollection.Add(fileName, (long.Parse(processFileArray[2]) / 1024).ToString());
 
                         // The event's date argument is date and time joined with "-".
-                        this.displayCollectFiles?.Invoke(fileName, (long.Parse(processFileArray[2].ToString()) / 1024).ToString(), processFileArray[0] + "-" + processFileArray[1]);
+                        this.displayCollectFiles?.Invoke(fileName, (long.Parse(processFileArray[2]) / 1024).ToString(), processFileArray[0] + "-" + processFileArray[1]);
                     }
 
 
