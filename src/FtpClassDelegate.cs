@@ -10,5 +10,5 @@ namespace VelriLin
     /// fileSizeKb is whole kilobytes as text.
     /// </summary>
     public delegate void CollectFilesDelegate(string fileName,string fileSizeKb, string dateCreation);
-    public delegate void CollectDirectoryDelegate(string diretoryName, string directoryDate);
+    public delegate void CollectDirectoryDelegate(string directoryName, string directoryDate);
 }

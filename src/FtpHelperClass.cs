@@ -112,21 +112,21 @@ namespace VelriLin
 
                     if (line.IndexOf("<DIR>", 0) != -1)
                     {
-                        string processString,processDate,processFiles;
+                        string processString,processDate,directoryName;
 
                         processString = removeWhiteSpaces(line);
 
                         processDate = processString.Substring(0, processString.IndexOf("<DIR>",0));
                         // 5 is the length of "<DIR>".
-                        processFiles = line.Substring(line.IndexOf("<DIR>", 0) + 5).TrimStart(' ');
+                        directoryName = line.Substring(line.IndexOf("<DIR>", 0) + 5).TrimStart(' ');
 
                        
 
 
                         // Add throws if the same name is seen twice. The catch then ends the
                         // listing with that message.
-                        listDirectoryCollection.Add(processFiles, processDate);
-                        this.displayCollectDirectory?.Invoke(processFiles, processDate);
+                        listDirectoryCollection.Add(directoryName, processDate);
+                        this.displayCollectDirectory?.Invoke(directoryName, processDate);
                     }
 
 
@@ -309,15 +309,15 @@ namespace VelriLin
 
                 // The chunk is 1% of the file, never below 1024 bytes. A 512000-byte file uses
                 // 5120-byte chunks.
-                long fileLength = Math.Max(file.Length / 100, 1024);
+                long chunkLength = Math.Max(file.Length / 100, 1024);
 
-                byte[] buff = new byte[fileLength];
+                byte[] buff = new byte[chunkLength];
 
                 using FileStream fileBytes = file.OpenRead();
 
                 using Stream streamSending = request.GetRequestStream();
 
-                int contentLength = fileBytes.Read(buff, 0, (int)fileLength);
+                int contentLength = fileBytes.Read(buff, 0, (int)chunkLength);
 
                 long fileBalanceLength = fileBytes.Length;
 
@@ -326,7 +326,7 @@ namespace VelriLin
                     streamSending.Write(buff, 0, contentLength);
 
                     fileBalanceLength = fileBalanceLength - contentLength;
-                    contentLength = fileBytes.Read(buff, 0, (int)fileLength);
+                    contentLength = fileBytes.Read(buff, 0, (int)chunkLength);
 
                     // Reports only while the countdown is positive and a handler is attached, so
                     // no event comes for the last chunk.
@@ -360,11 +360,11 @@ namespace VelriLin
 
             FtpWebResponse response = (FtpWebResponse)request.GetResponse();
 
-            long vai = response.ContentLength;
+            long fileSize = response.ContentLength;
 
             response.Close();
 
-            return vai;
+            return fileSize;
 
 
         }
@@ -395,26 +395,26 @@ namespace VelriLin
                 // FileMode.Create overwrites an existing local file.
                 using FileStream fileStream = new FileStream(downloadPath + file.Name, FileMode.Create, FileAccess.Write);
 
-                long totDownloadSize = FtpFileSize("ftp://" + FtpServer + file.ToString());
+                long fileBalanceLength = FtpFileSize("ftp://" + FtpServer + file.ToString());
 
                 // The buffer is 1% of the size, clamped between 1 KB and 1 MB. 50,000,000 bytes
                 // gives 500,000, 10,240 gives 1024, and 500,000,000 gives 1,048,576.
-                byte[] readStream = new byte[Math.Min(Math.Max(totDownloadSize / 100, 1024), 1024 * 1024)];
-                int contentLength = responseStream.Read(readStream, 0, readStream.Length);
+                byte[] buff = new byte[Math.Min(Math.Max(fileBalanceLength / 100, 1024), 1024 * 1024)];
+                int contentLength = responseStream.Read(buff, 0, buff.Length);
 
-                long totalDownloadSize = totDownloadSize;
+                long totalDownloadSize = fileBalanceLength;
 
                 while (contentLength != 0)
                 {
-                    fileStream.Write(readStream, 0, contentLength);
+                    fileStream.Write(buff, 0, contentLength);
 
-                    totDownloadSize = totDownloadSize - contentLength;
-                    contentLength = responseStream.Read(readStream, 0, readStream.Length);
+                    fileBalanceLength = fileBalanceLength - contentLength;
+                    contentLength = responseStream.Read(buff, 0, buff.Length);
 
                     // Same rule as upload: the second argument counts down and stops before
                     // reaching zero.
-                    if ((totDownloadSize > 0) && (this.downloadFile != null))
-                    this.downloadFile.Invoke(totalDownloadSize, totDownloadSize);
+                    if ((fileBalanceLength > 0) && (this.downloadFile != null))
+                    this.downloadFile.Invoke(totalDownloadSize, fileBalanceLength);
                 }
 
 
